@@ -1,0 +1,1 @@
+<%@ Page Inherits="LookupWithPicker.Example.ExamplePage, LookupWithPicker.Example" %><form runat="server"></form>
