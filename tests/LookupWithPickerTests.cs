@@ -3,6 +3,8 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Web.UI;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Xunit;
@@ -104,6 +106,15 @@ namespace LookupWithPicker.Tests
 			Assert.Equal(new[] { "2" }, Search("ID", "2"));
 			Assert.Equal(new[] { "3" }, Search("Title", "& c"));
 			Assert.Equal(new[] { "1", "2", "3" }, Search("Other", "Alps"));
+			Assert.Empty(Search("ID", "x"));
+			// Two dialogs loaded together, on lists whose fields differ, keep their own column names.
+			SPList other = new SPList(web);
+			other.Fields.Add(new SPField(other.Fields, "Text", "Ref"));
+			other.AddItem()["Ref"] = "Alps";
+			CustomLookupPickerDialog[] dialogs = { LoadDialog(editor.CustomProperty), LoadDialog(other.ID + "#Ref#" + web.ID) };
+			Assert.Equal(new[] { 1, 1 }, dialogs.Select(dialog => dialog.QueryControl.Search("Alps")));
+			Assert.Equal(new[] { "2 Alps Alps", "1 Alps Alps" }, dialogs.Select(dialog => string.Join(" ", dialog.ResultControl.ColumnNames.Cast<string>()
+				.Select(name => dialog.Results.Rows[0][name]).Append(dialog.QueryControl.GetEntity(dialog.Results.Rows[0]).DisplayText))));
 		}
 
 		[Fact]
@@ -153,6 +164,17 @@ namespace LookupWithPicker.Tests
 			dialog.QueryControl.ColumnList.Items.Add(column);
 			dialog.QueryControl.Search(text);
 			return dialog.Results.Rows.Cast<DataRow>().Select(row => row["ID"].ToString()).ToArray();
+		}
+
+		/// <summary>
+		/// A dialog on a page, its query control loaded as the page loads it.
+		/// </summary>
+		private static CustomLookupPickerDialog LoadDialog(string customProperty)
+		{
+			CustomLookupPickerDialog dialog = new CustomLookupPickerDialog { CustomProperty = customProperty };
+			new Page().Controls.Add(dialog);
+			typeof(Control).GetMethod("OnLoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog.QueryControl, new object[] { EventArgs.Empty });
+			return dialog;
 		}
 	}
 }

@@ -81,6 +81,7 @@ namespace Microsoft.SharePoint
 		/// <summary>
 		/// Evaluates the query's Where (Eq, BeginsWith or Contains on one field), compared
 		/// case-insensitively with the string form of each item's value; no query gives every item.
+		/// A number value that isn't a number fails, as in SharePoint.
 		/// </summary>
 		public SPListItemCollection GetItems(SPQuery query)
 		{
@@ -95,6 +96,11 @@ namespace Microsoft.SharePoint
 		{
 			string value = Convert.ToString(item[condition.Element("FieldRef").Attribute("Name").Value]);
 			string wanted = condition.Element("Value").Value;
+			double number;
+			if (new[] { "Integer", "Number" }.Contains((string)condition.Element("Value").Attribute("Type")) && !double.TryParse(wanted, out number))
+			{
+				throw new FormatException("Not a number: " + wanted);
+			}
 			switch (condition.Name.LocalName)
 			{
 				case "Eq":
