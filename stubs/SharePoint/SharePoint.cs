@@ -87,6 +87,12 @@ namespace Microsoft.SharePoint
 		{
 			XElement condition = string.IsNullOrEmpty(query.Query) ? null
 				: XElement.Parse("<Query>" + query.Query + "</Query>").Element("Where").Elements().Single();
+			double number;
+			if (condition != null && new[] { "Integer", "Number" }.Contains((string)condition.Element("Value").Attribute("Type"))
+				&& !double.TryParse(condition.Element("Value").Value, out number))
+			{
+				throw new FormatException("Not a number: " + condition.Element("Value").Value);
+			}
 			SPListItemCollection result = new SPListItemCollection();
 			result.AddRange(items.Where(item => condition == null || Matches(condition, item)));
 			return result;
@@ -96,11 +102,6 @@ namespace Microsoft.SharePoint
 		{
 			string value = Convert.ToString(item[condition.Element("FieldRef").Attribute("Name").Value]);
 			string wanted = condition.Element("Value").Value;
-			double number;
-			if (new[] { "Integer", "Number" }.Contains((string)condition.Element("Value").Attribute("Type")) && !double.TryParse(wanted, out number))
-			{
-				throw new FormatException("Not a number: " + wanted);
-			}
 			switch (condition.Name.LocalName)
 			{
 				case "Eq":
